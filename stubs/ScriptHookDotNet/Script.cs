@@ -66,7 +66,12 @@ namespace GTA {
         public string GetValueString(string name) => values.TryGetValue(name, out string value) ? value : "";
         public bool GetValueBool(string name, bool value) => bool.TryParse(GetValueString(name), out bool b) ? b : value;
         public Keys GetValueKey(string name, Keys value) => Enum.TryParse(GetValueString(name), true, out Keys k) ? k : value;
-        public Model GetValueModel(string name, Model value) => GetValueString(name) != "" ? new Model(GetValueString(name)) : value;
+
+        public Model GetValueModel(string name, Model value)
+        {
+            string model = GetValueString(name);
+            return model != "" ? new Model(model) : value;
+        }
     }
 
     public class KeyEventArgs : EventArgs { public Keys Key; }
