@@ -50,7 +50,7 @@ public class SonicScript : Script {
         MouseDown += SonicScript_MouseDown;
         Interval = 50;
         Tick += BoostTick;
-        guiTex = new Texture(File.ReadAllBytes(@".\\Scripts\Sonic Files\SonicGui.png"));
+        guiTex = new Texture(File.ReadAllBytes(@".\Scripts\Sonic Files\SonicGui.png"));
         PerFrameDrawing += SonicScript_GraphicsEventHandler;
     }
 
