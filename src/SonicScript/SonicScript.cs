@@ -162,7 +162,7 @@ public class SonicScript : Script {
             Game.DisplayText("Slowpoke Rodriguez....");
             Player.Character.PreventRagdoll = false;
             sonicMode = false;
-            airVel = new Vector3(0.0f, 0.0f, 0.0f);
+            airVel = Vector3.Zero;
             jumped = false;
             jumpType = 0;
         }
