@@ -9,7 +9,7 @@ public class SonicScript : Script {
     Model sonicModel;
     SkinTemplate SavedSkin;
     Ped[] tornadoPeds;
-    Ped aPed;
+    Ped targetPed;
     Texture guiTex;
 
     bool useGui = true;
@@ -266,7 +266,7 @@ public class SonicScript : Script {
     {
         if (!isGrounded) {
             if (jumpType == 1 || jumpType == 4) {
-                aPed = null;
+                targetPed = null;
                 Vector3 checkPos;
                 Vector3 checkLook;
                 if (inputMove) {
@@ -290,8 +290,8 @@ public class SonicScript : Script {
                                 pedNearest = i;
                     }
                     if (pedNearest != -1) {
-                        aPed = arPeds[pedNearest];
-                        Vector3 dirToPed = aPed.Position + Vector3.WorldUp * 0.6f - Player.Character.Position;
+                        targetPed = arPeds[pedNearest];
+                        Vector3 dirToPed = targetPed.Position + Vector3.WorldUp * 0.6f - Player.Character.Position;
                         Player.Character.Heading = Helper.DirectionToHeading(new Vector3(dirToPed.X, dirToPed.Y, 0.0f));
                         jumpType = 3;
                         if (!Player.Character.Animation.isPlaying(new AnimationSet("sonic"), "spinball"))
@@ -309,20 +309,20 @@ public class SonicScript : Script {
             jumpType = 0;
         }
         else {
-            if (!aPed.isInVehicle()) {
-                Vector3 dirToPed = aPed.Position + Vector3.WorldUp * 0.6f - Player.Character.Position;
+            if (!targetPed.isInVehicle()) {
+                Vector3 dirToPed = targetPed.Position + Vector3.WorldUp * 0.6f - Player.Character.Position;
                 if (dirToPed.Length() > 1.5f) {
                     airVel = dirToPed * 16.0f;
                 }
                 else {
-                    aPed.ForceRagdoll(4000, true);
-                    aPed.ApplyForce(new Vector3(dirToPed.X * 14, dirToPed.Y * 14, 2.0f));
-                    if (aPed.Health <= 100)
-                        aPed.Health -= 50;
+                    targetPed.ForceRagdoll(4000, true);
+                    targetPed.ApplyForce(new Vector3(dirToPed.X * 14, dirToPed.Y * 14, 2.0f));
+                    if (targetPed.Health <= 100)
+                        targetPed.Health -= 50;
                     else
-                        aPed.Health -= 5;
+                        targetPed.Health -= 5;
                     if (showPedHealth)
-                        Game.DisplayText("Ped Health: " + aPed.Health);
+                        Game.DisplayText("Ped Health: " + targetPed.Health);
 
                     Vector3 newVel = -Player.Character.Direction * 7.0f;
                     newVel.Z = 8;
@@ -331,12 +331,12 @@ public class SonicScript : Script {
                 }
             }
             else {
-                Vector3 dirToPed = aPed.CurrentVehicle.Position + Vector3.WorldUp * 0.6f - Player.Character.Position;
+                Vector3 dirToPed = targetPed.CurrentVehicle.Position + Vector3.WorldUp * 0.6f - Player.Character.Position;
                 if (dirToPed.Length() > 3.5f) {
                     airVel = dirToPed * 16.0f;
                 }
                 else {
-                    aPed.CurrentVehicle.ApplyForce(new Vector3(dirToPed.X * 14, dirToPed.Y * 14, 2.0f));
+                    targetPed.CurrentVehicle.ApplyForce(new Vector3(dirToPed.X * 14, dirToPed.Y * 14, 2.0f));
                     Vector3 newVel = -Player.Character.Direction * 7.0f;
                     newVel.Z = 8;
                     airVel = newVel;
